@@ -661,6 +661,15 @@ namespace StreamRecord
 		#endregion
 
 		/// <summary>
+		/// The main entry point for the application.
+		/// </summary>
+		[STAThread]
+		static void Main() 
+		{
+			Application.Run(new Revamp());
+		}
+
+		/// <summary>
 		/// The button's FlatStyle doubles as its pressed state: Popup means unpressed.
 		/// </summary>
 		private void transferButton_Click(object sender, System.EventArgs e)
@@ -815,15 +824,17 @@ namespace StreamRecord
 			{
 				Splash newSplash = new Splash();
 				newSplash.ShowDialog();
+				// Closing inside Load fails under Mono, so the close is posted to run after it.
 				if(newSplash.DialogResult==DialogResult.Abort)
-					this.Close();
+					this.BeginInvoke(new MethodInvoker(this.Close));
 			}
 			else
 			{
 				SplashNoReg newSplash = new SplashNoReg();
 				newSplash.ShowDialog();
+				// Closing inside Load fails under Mono, so the close is posted to run after it.
 				if(newSplash.DialogResult==DialogResult.Abort)
-					this.Close();
+					this.BeginInvoke(new MethodInvoker(this.Close));
 			}
 
 			// The designer places the splash panel off-screen at 1000,200. It is moved into view
@@ -885,7 +896,8 @@ namespace StreamRecord
 
 			RecordStreamDelegate yummy = new RecordStreamDelegate(this.RecordStream);
 			// Runs RecordStream on a thread-pool thread so the UI stays responsive.
-			yummy.BeginInvoke(this.curStationInfo,null,null);
+			// It gets a clone: GetAttribute moves a navigator, so two threads may not share one.
+			yummy.BeginInvoke(this.curStationInfo.Clone(),null,null);
 		}
 
 		private delegate void RecordStreamDelegate(XPathNavigator curStation);
@@ -1210,7 +1222,7 @@ namespace StreamRecord
 						curStation.requestStop = false;
 
 						RecordStreamDelegate yummy = new RecordStreamDelegate(this.RecordStream);
-						yummy.BeginInvoke((XPathNavigator)this.currentRecording[i],null,null);
+						yummy.BeginInvoke(((XPathNavigator)this.currentRecording[i]).Clone(),null,null);
 						break;
 					}			
 				}
