@@ -32,10 +32,7 @@ namespace StreamRecord.Tests
 
 		static FormTest()
 		{
-			TcpListener probe = new TcpListener(IPAddress.Loopback,0);
-			probe.Start();
-			Port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
+			Port = FreePort();
 			Thread directory = new Thread(() => StreamRecord.Stubs.DirectoryStandIn.Main(new string[] {Port.ToString(),"1"}));
 			directory.IsBackground = true;
 			directory.Start();
@@ -102,6 +99,16 @@ namespace StreamRecord.Tests
 			Revamp form = new Revamp();
 			form.Show();
 			return form;
+		}
+
+		/// <summary>A loopback port that nothing listens on.</summary>
+		protected static int FreePort()
+		{
+			TcpListener probe = new TcpListener(IPAddress.Loopback,0);
+			probe.Start();
+			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			return port;
 		}
 
 		protected static void WritePrefs(string stations)

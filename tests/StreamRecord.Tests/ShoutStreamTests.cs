@@ -28,6 +28,21 @@ namespace StreamRecord.Tests
 			});
 		}
 
+		/// <summary>Records with the directory's requests sent to another proxy.</summary>
+		private void captureThrough(int port, string id, string name)
+		{
+			IWebProxy directory = WebRequest.DefaultWebProxy;
+			WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + port);
+			try
+			{
+				this.capture(id,name);
+			}
+			finally
+			{
+				WebRequest.DefaultWebProxy = directory;
+			}
+		}
+
 		private static void readRequest(Stream net)
 		{
 			for(string seen = "";!seen.EndsWith("\r\n\r\n");seen += (char)net.ReadByte())
@@ -78,22 +93,13 @@ namespace StreamRecord.Tests
 					foreach(byte one in stream.ToArray())
 					{
 						client.GetStream().WriteByte(one);
-						Thread.Sleep(1);
+						Thread.Sleep(5);
 					}
 				}
 			});
 			serving.Start();
-			IWebProxy directory = WebRequest.DefaultWebProxy;
-			WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + port);
-			try
-			{
-				this.capture("900","Parse Test");
-			}
-			finally
-			{
-				WebRequest.DefaultWebProxy = directory;
-				server.Stop();
-			}
+			this.captureThrough(port,"900","Parse Test");
+			server.Stop();
 
 			ArrayList song = (ArrayList)Assert.Single(this.last.songs);
 			Assert.Equal("A/B - It's",song[0]);
@@ -114,20 +120,7 @@ namespace StreamRecord.Tests
 			Assert.Equal(Revamp.StationState.Error,this.last.state);
 			Assert.Contains("404",this.last.Status);
 
-			TcpListener closed = new TcpListener(IPAddress.Loopback,0);
-			closed.Start();
-			int port = ((IPEndPoint)closed.LocalEndpoint).Port;
-			closed.Stop();
-			IWebProxy directory = WebRequest.DefaultWebProxy;
-			WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + port);
-			try
-			{
-				this.capture("101","Test Rock Radio");
-			}
-			finally
-			{
-				WebRequest.DefaultWebProxy = directory;
-			}
+			this.captureThrough(FreePort(),"101","Test Rock Radio");
 			Assert.Equal(Revamp.StationState.Error,this.last.state);
 			Assert.NotEqual("",this.last.Status);
 		}
