@@ -78,9 +78,9 @@ namespace StreamRecord.Stubs
 						reply(net,"404 Not Found","text/plain","not found");
 				}
 			}
-			catch(IOException)
+			catch(Exception)
 			{
-				// the client went away
+				// the client went away, or sent no request
 			}
 		}
 

@@ -38,7 +38,18 @@ namespace StreamRecord.Tests
 			directory.Start();
 			WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + Port);
 			Environment.SetEnvironmentVariable("XDG_MUSIC_DIR",Music);
-			Thread.Sleep(1000);
+			for(int tries = 0;tries<100;tries++)
+			{
+				try
+				{
+					new TcpClient("127.0.0.1",Port).Close();
+					break;
+				}
+				catch(SocketException)
+				{
+					Thread.Sleep(100);
+				}
+			}
 		}
 
 		public FormTest()

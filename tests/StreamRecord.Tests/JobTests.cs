@@ -174,7 +174,7 @@ namespace StreamRecord.Tests
 			// what the shell stand-in prints on standard error goes to a file meanwhile
 			string said = Path.GetTempFileName();
 			int saved = dup(2);
-			int file = open(said,577,420);
+			int file = open(said,577,420); // O_WRONLY | O_CREAT | O_TRUNC, mode 0644
 			dup2(file,2);
 			Raise(tracks,"OnDoubleClick",EventArgs.Empty);
 			dup2(saved,2);

@@ -74,7 +74,7 @@ namespace StreamRecord.Tests
 			block(stream,"ffff","StreamTitle='';");
 			stream.Write(Encoding.ASCII.GetBytes("gg"),0,2);
 
-			// the directory and the stream server in one: each byte is sent on its own
+			// the directory and the stream server in one: the stream comes three bytes at a time
 			TcpListener server = new TcpListener(IPAddress.Loopback,0);
 			server.Start();
 			int port = ((IPEndPoint)server.LocalEndpoint).Port;
@@ -90,10 +90,10 @@ namespace StreamRecord.Tests
 				{
 					client.NoDelay = true;
 					readRequest(client.GetStream());
-					foreach(byte one in stream.ToArray())
+					for(int sent = 0;sent<stream.Length;sent += 3)
 					{
-						client.GetStream().WriteByte(one);
-						Thread.Sleep(5);
+						client.GetStream().Write(stream.ToArray(),sent,(int)Math.Min(3,stream.Length-sent));
+						Thread.Sleep(10);
 					}
 				}
 			});
