@@ -873,9 +873,11 @@ namespace StreamRecord
 
 		private void addButton_Click(object sender, System.EventArgs e)
 		{
-			// so we dont record the same station twice
-			if(this.currentRecording.Contains(this.curStationInfo))
-				return;
+			// so we dont record the same station twice; a station listed again has a new navigator,
+			// so the ids are compared
+			foreach(XPathNavigator recording in this.currentRecording)
+				if(this.curStationInfo!=null && recording.GetAttribute("id","")==this.curStationInfo.GetAttribute("id",""))
+					return;
 
 			if(this.curStationInfo==null)
 				return;
@@ -1206,6 +1208,10 @@ namespace StreamRecord
 
 		private void stopButton_Click(object sender, System.EventArgs e)
 		{
+			// nothing to stop or record until a station has been selected
+			if(this.stationHash[this.selectedId]==null)
+				return;
+
 			// Any state other than Recording starts a new recording for the selected station.
 			if(((Station)this.stationHash[this.selectedId]).state!=StationState.Recording)
 			{

@@ -79,6 +79,9 @@ namespace StreamRecord.Tests
 			Choose(form,"Rock","Garage Wave");
 			add.PerformClick();
 			add.PerformClick();
+			Choose(form,"Jazz","");
+			Choose(form,"Rock","Garage Wave");
+			add.PerformClick();
 			Assert.Equal(new[] {"Garage Wave"},Names(stations));
 			Assert.True(Pump(() => stations.Items[0].ImageIndex==3));
 
@@ -114,9 +117,14 @@ namespace StreamRecord.Tests
 		public void StopStopsTheRecordingAndRecordStartsItAgain()
 		{
 			Revamp form = this.Start();
-			ListView stations = Record(form,"Big Riff FM");
 			Label state = Get<Label>(form,"recordingLabel");
 			Button stop = Get<Button>(form,"stopButton");
+			Choose(form,"Rock","Big Riff FM");
+			Get<Button>(form,"addButton").PerformClick();
+			// no station selected yet: Stop does nothing
+			stop.PerformClick();
+			ListView stations = Get<ListView>(form,"stationList");
+			stations.Items[0].Selected = true;
 			Assert.True(Pump(() => state.Text=="Recording:"));
 
 			stop.PerformClick();
