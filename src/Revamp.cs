@@ -749,19 +749,20 @@ namespace StreamRecord
 		{
 			XmlReaderSettings readerSettings = new XmlReaderSettings();
 			readerSettings.DtdProcessing = DtdProcessing.Ignore;
-			XPathDocument myDoc;
-			using(XmlReader myReader = XmlReader.Create("http://www.shoutcast.com/sbin/newxml.phtml",readerSettings))
-			{
-				myDoc = new XPathDocument(myReader);
-			}
-			XPathNavigator myNav = myDoc.CreateNavigator();
-			XPathExpression myExpr = myNav.Compile("/genrelist/genre/@name");
-			XPathNodeIterator myIt = myNav.Select(myExpr);
-
-			this.genreListBox.Items.Clear();
-
+			// a directory that can't be reached leaves the genre list empty
 			try 
 			{
+				XPathDocument myDoc;
+				using(XmlReader myReader = XmlReader.Create("http://www.shoutcast.com/sbin/newxml.phtml",readerSettings))
+				{
+					myDoc = new XPathDocument(myReader);
+				}
+				XPathNavigator myNav = myDoc.CreateNavigator();
+				XPathExpression myExpr = myNav.Compile("/genrelist/genre/@name");
+				XPathNodeIterator myIt = myNav.Select(myExpr);
+
+				this.genreListBox.Items.Clear();
+
 				while(myIt.MoveNext()) 
 				{
 					XPathNavigator temp = myIt.Current.Clone();

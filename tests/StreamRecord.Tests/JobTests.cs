@@ -4,6 +4,7 @@ namespace StreamRecord.Tests
 	using System.Drawing;
 	using System.IO;
 	using System.Linq;
+	using System.Net;
 	using System.Reflection;
 	using System.Runtime.InteropServices;
 	using System.Windows.Forms;
@@ -31,6 +32,17 @@ namespace StreamRecord.Tests
 			stations.Items[1].Selected = true;
 			Assert.Equal("Stopped",Get<Label>(form,"recordingLabel").Text);
 			Assert.Equal("Record",Get<Button>(form,"stopButton").Text);
+
+			// a directory out of reach leaves the genre list empty
+			WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + FreePort());
+			try
+			{
+				Assert.Empty(Get<ListBox>(this.Start(),"genreListBox").Items);
+			}
+			finally
+			{
+				WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + Port);
+			}
 
 			// Quit on the start-up dialog closes the window
 			this.splashButton = "quitButton";
