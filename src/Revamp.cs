@@ -1213,8 +1213,9 @@ namespace StreamRecord
 			if(this.stationHash[this.selectedId]==null)
 				return;
 
-			// Any state other than Recording starts a new recording for the selected station.
-			if(((Station)this.stationHash[this.selectedId]).state!=StationState.Recording)
+			// Stopped or Error starts a new recording for the selected station; Recording and
+			// Connecting show Stop.
+			if(((Station)this.stationHash[this.selectedId]).state!=StationState.Recording && ((Station)this.stationHash[this.selectedId]).state!=StationState.Connecting)
 			{
 				// start recording
 				for(int i=0;i<this.currentRecording.Count;i++)

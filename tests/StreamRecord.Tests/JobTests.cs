@@ -5,6 +5,7 @@ namespace StreamRecord.Tests
 	using System.IO;
 	using System.Linq;
 	using System.Net;
+	using System.Net.Sockets;
 	using System.Reflection;
 	using System.Runtime.InteropServices;
 	using System.Windows.Forms;
@@ -143,6 +144,26 @@ namespace StreamRecord.Tests
 			Assert.True(Pump(() => state.Text=="Stopped" && stop.Text=="Record" && stations.Items[0].ImageIndex==4));
 			stop.PerformClick();
 			Assert.True(Pump(() => state.Text=="Recording:" && stop.Text=="Stop"));
+
+			// Stop while a station is connecting starts no second recording of it
+			TcpListener silent = new TcpListener(IPAddress.Loopback,0);
+			silent.Start();
+			WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port);
+			try
+			{
+				Record(form,"Garage Wave");
+				Assert.True(Pump(() => state.Text=="Connecting" && silent.Pending()));
+				stop.PerformClick();
+				silent.AcceptTcpClient();
+				DateTime end = DateTime.Now.AddSeconds(3);
+				Pump(() => DateTime.Now>end);
+				Assert.False(silent.Pending());
+			}
+			finally
+			{
+				WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + Port);
+				silent.Stop();
+			}
 		}
 
 		[Fact]
