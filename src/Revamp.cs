@@ -897,10 +897,10 @@ namespace StreamRecord
 			this.stationList.Items.Add(this.curStationInfo.GetAttribute("name",""));
 
 
-			RecordStreamDelegate yummy = new RecordStreamDelegate(this.RecordStream);
+			RecordStreamDelegate recorder = new RecordStreamDelegate(this.RecordStream);
 			// Runs RecordStream on a thread-pool thread so the UI stays responsive.
 			// It gets a clone: GetAttribute moves a navigator, so two threads may not share one.
-			yummy.BeginInvoke(this.curStationInfo.Clone(),null,null);
+			recorder.BeginInvoke(this.curStationInfo.Clone(),null,null);
 		}
 
 		private delegate void RecordStreamDelegate(XPathNavigator curStation);
@@ -1229,8 +1229,8 @@ namespace StreamRecord
 						// stop on its first update.
 						curStation.requestStop = false;
 
-						RecordStreamDelegate yummy = new RecordStreamDelegate(this.RecordStream);
-						yummy.BeginInvoke(((XPathNavigator)this.currentRecording[i]).Clone(),null,null);
+						RecordStreamDelegate recorder = new RecordStreamDelegate(this.RecordStream);
+						recorder.BeginInvoke(((XPathNavigator)this.currentRecording[i]).Clone(),null,null);
 						break;
 					}			
 				}
