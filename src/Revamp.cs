@@ -174,9 +174,8 @@ namespace StreamRecord
 			myUpdateDoc.AppendChild(myUpdateRootElement);
 
 			// Only these seven attributes are kept across restarts.
-			foreach(object myNav in this.currentRecording)
+			foreach(XPathNavigator newNav in this.currentRecording)
 			{
-				XPathNavigator newNav = (XPathNavigator)myNav;
 				XmlElement myUpdateNavElement = myUpdateDoc.CreateElement("", "station", "");
 				myUpdateNavElement.SetAttribute("name","", newNav.GetAttribute("name",""));
 				myUpdateNavElement.SetAttribute("mt","", newNav.GetAttribute("mt",""));
